@@ -1,0 +1,15 @@
+using Telrino.TBF.WinClientWPF.Models;
+using Telrino.TBF.WinClientWPF.ViewModels.MasterModels;
+using Telrino.TBF.WinClientWPF.ViewModels.TargetModels;
+
+namespace Telrino.TBF.WinClientWPF.Converters
+{
+    /// <summary>
+    /// Converts one item between a master list and a target list, in both directions.
+    /// </summary>
+    public interface IConverter
+    {
+        object Convert(object masterListItem);
+        object ConvertBack(object targetListItem);
+    }
+}

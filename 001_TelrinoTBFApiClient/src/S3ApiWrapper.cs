@@ -60,9 +60,11 @@ namespace Telrino.TBF.ApiClient
         private void GetUploadedParts()
         {
             ListPartsRequest request = new ListPartsRequest()
-                .WithBucketName(bucketName)
-                .WithKey(fileId)
-                .WithUploadId(uploadId);
+            {
+                BucketName = bucketName,
+                Key = fileId,
+                UploadId = uploadId
+            };
 
             ListPartsResponse response = null;
 
@@ -78,7 +80,7 @@ namespace Telrino.TBF.ApiClient
 
         }
 
-        public void UploadPart(int partNumber, long filePosition, EventHandler<UploadPartProgressArgs> uploadProgressEvent)
+        public void UploadPart(int partNumber, long filePosition, EventHandler<StreamTransferProgressArgs> uploadProgressEvent)
         {
             // Parts already on the server or already sent are skipped, so re-running a resumed
             // upload does not send them again.
@@ -86,16 +88,18 @@ namespace Telrino.TBF.ApiClient
                 !uploadResponses.Exists(response => response.PartNumber == partNumber))
             {
                 var uploadRequest = new UploadPartRequest()
-                    .WithBucketName(bucketName)
-                    .WithKey(fileId)
-                    .WithUploadId(uploadId)
-                    .WithPartSize(chunckSize)
-                    .WithFilePath(filePath)
-                    .WithPartNumber(partNumber)
-                    .WithFilePosition(filePosition)
-                    .WithTimeout(-1);
+                {
+                    BucketName = bucketName,
+                    Key = fileId,
+                    UploadId = uploadId,
+                    PartSize = chunckSize,
+                    FilePath = filePath,
+                    PartNumber = partNumber,
+                    FilePosition = filePosition,
+                    Timeout = System.Threading.Timeout.InfiniteTimeSpan
+                };
 
-                uploadRequest.UploadPartProgressEvent += uploadProgressEvent;
+                uploadRequest.StreamTransferProgress += uploadProgressEvent;
                 var res = s3Client.UploadPart(uploadRequest);
 
                 // The list is only guarded at add time, so parts may be uploaded from several
@@ -115,10 +119,12 @@ namespace Telrino.TBF.ApiClient
             partETags.Sort();
 
             var compRequest = new CompleteMultipartUploadRequest()
-                .WithBucketName(bucketName)
-                .WithKey(fileId)
-                .WithUploadId(uploadId)
-                .WithPartETags(partETags);
+            {
+                BucketName = bucketName,
+                Key = fileId,
+                UploadId = uploadId,
+                PartETags = partETags
+            };
 
             s3Client.CompleteMultipartUpload(compRequest);
         }
@@ -126,8 +132,10 @@ namespace Telrino.TBF.ApiClient
         public void DeleteObject()
         {
             var request = new DeleteObjectRequest()
-                .WithBucketName(bucketName)
-                .WithKey(fileId);
+            {
+                BucketName = bucketName,
+                Key = fileId
+            };
 
             s3Client.DeleteObject(request);
         }
@@ -155,9 +163,11 @@ namespace Telrino.TBF.ApiClient
             s3ApiWrapper.s3Client = new AmazonS3Client(credentials);
 
             var initRequest = new InitiateMultipartUploadRequest()
-                .WithBucketName(s3Settings.BucketName)
-                .WithKey(fileId)
-                .WithStorageClass(s3Settings.ReducedRedundancy ? S3StorageClass.ReducedRedundancy : S3StorageClass.Standard);
+            {
+                BucketName = s3Settings.BucketName,
+                Key = fileId,
+                StorageClass = s3Settings.ReducedRedundancy ? S3StorageClass.ReducedRedundancy : S3StorageClass.Standard
+            };
 
             //if were are resuming an upload that we don't have the upload id for, create a new multipart upload
             if (uploadId == null)

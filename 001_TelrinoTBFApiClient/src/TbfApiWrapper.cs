@@ -433,8 +433,8 @@ namespace Telrino.TBF.ApiClient {
 			Uri getApiUrl = new Uri(string.Format(API_GET_FILE_DOWNLOAD_URL, this.WebApiUrl, id.ToString()));
 			TbfApiRequest getApiDownloadUrl = new TbfApiRequest(getApiUrl,"POST");
             // Only this call asks for WebExceptions to be thrown, so HTTP errors such as a wrong
-            // transfer password come back as BadRequest, with the status code and description,
-            // instead of a null body.
+            // transfer password come back as FileDownloadNotAuthorized, with the status code and
+            // description, instead of a null body.
             getApiDownloadUrl.ThrowWebExceptions = true;
 			getApiDownloadUrl.Credentials = this.Credentials;
 
@@ -453,7 +453,7 @@ namespace Telrino.TBF.ApiClient {
             catch (WebException err) {   
                 // The request is not disposed on this path. Its status is read here before it is
                 // returned.
-                return new ErrorApiResponse<DownloadUrlFileResponse>(ResponseErrorCode.BadRequest, getApiDownloadUrl.HttpStatusCode.ToString(), getApiDownloadUrl.HttpStatusDescription);
+                return new ErrorApiResponse<DownloadUrlFileResponse>(ResponseErrorCode.FileDownloadNotAuthorized, getApiDownloadUrl.HttpStatusCode.ToString(), getApiDownloadUrl.HttpStatusDescription);
             }
             getApiDownloadUrl.Dispose();
 			DownloadUrlFileResponse downloadUrlFileResponse = new DownloadUrlFileResponse();

@@ -39,6 +39,7 @@ namespace Telrino.TBF.ApiClient
     {
         None,
         BadRequest,
+        FileDownloadNotAuthorized,
         NetworkFailure,
         UnexpectedServerError
     }
@@ -147,6 +148,12 @@ namespace Telrino.TBF.ApiClient
 
         private Dictionary<string, string> customHeaders;
 
+        private string accept = TbfHeader.DefaultContentType;
+        private bool compressResponse = true;
+        private bool throwWebExceptions;
+        private bool useDefaultProxy = true;
+        private IWebProxy customProxy;
+
         public Uri Uri
         {
             get { return uri; }
@@ -202,6 +209,79 @@ namespace Telrino.TBF.ApiClient
                 return customHeaders;
             }
             set { customHeaders = value; }
+        }
+
+        /// <summary>
+        /// A null value sends no Accept header.
+        /// </summary>
+        public string Accept
+        {
+            get { return accept; }
+            set { accept = value; }
+        }
+
+        /// <summary>
+        /// False sends no Accept-Encoding, so the reply comes back uncompressed.
+        /// </summary>
+        public bool CompressResponse
+        {
+            get { return compressResponse; }
+            set { compressResponse = value; }
+        }
+
+        /// <summary>
+        /// When true, an HTTP error reply throws its WebException out of Execute; the reply's
+        /// status stays readable afterwards.
+        /// </summary>
+        public bool ThrowWebExceptions
+        {
+            get { return throwWebExceptions; }
+            set { throwWebExceptions = value; }
+        }
+
+        /// <summary>
+        /// When false, CustomProxy is used instead, and a null CustomProxy means no proxy.
+        /// </summary>
+        public bool UseDefaultProxy
+        {
+            get { return useDefaultProxy; }
+            set { useDefaultProxy = value; }
+        }
+
+        public IWebProxy CustomProxy
+        {
+            get { return customProxy; }
+            set { customProxy = value; }
+        }
+
+        /// <summary>
+        /// The service's own status code from the reply's X-Tbf-Status-Code header, or null when
+        /// the reply has none.
+        /// </summary>
+        public string TbfStatusCode
+        {
+            get { return webResponse != null ? webResponse.Headers[TbfHeader.TbfStatusCode] : null; }
+        }
+
+        /// <summary>
+        /// Null until a response exists.
+        /// </summary>
+        public HttpStatusCode? HttpStatusCode
+        {
+            get
+            {
+                HttpWebResponse httpResponse = webResponse as HttpWebResponse;
+                return httpResponse != null ? httpResponse.StatusCode : (HttpStatusCode?)null;
+            }
+        }
+
+        public string HttpStatusDescription
+        {
+            get
+            {
+                HttpWebResponse httpResponse = webResponse as HttpWebResponse;
+                return httpResponse != null ? httpResponse.StatusDescription : null;
+            }
         }
 
         /// <summary>
@@ -379,6 +459,10 @@ namespace Telrino.TBF.ApiClient
                     {
                         httpRequest.Method = requestType.ToString();
                         httpRequest.ContentType = this.ContentType;
+                        if (this.Accept != null)
+                        {
+                            httpRequest.Accept = this.Accept;
+                        }
 
                         // Custom headers apply only to HTTP requests; other WebRequest kinds get
                         // just the shared headers.
@@ -391,9 +475,17 @@ namespace Telrino.TBF.ApiClient
                         }
                     }
 
+                    if (!this.UseDefaultProxy)
+                    {
+                        webRequest.Proxy = this.CustomProxy;
+                    }
+
                     // Execute decodes gzip and deflate bodies itself to match this header; the
                     // framework does not unpack them.
-                    webRequest.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip,deflate");
+                    if (this.CompressResponse)
+                    {
+                        webRequest.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip,deflate");
+                    }
 
                     // Headers must go in before InitPayload, because HttpWebRequest rejects header
                     // changes once the request stream is open.
@@ -473,6 +565,10 @@ namespace Telrino.TBF.ApiClient
                 // read below. On network failure this is null and the method returns null.
                 webResponse = e.Response;
 
+                if (this.ThrowWebExceptions)
+                {
+                    throw;
+                }
             }
 
             if (webResponse != null)

@@ -45,7 +45,7 @@ namespace Telrino.TBF.ApiClient.Utilities
             return secure;
         }
 
-        public static string ToInsecureString(SecureString input)
+        public static string ToInsecureString(this SecureString input)
         {
             string returnValue = string.Empty;
             if (input != null)

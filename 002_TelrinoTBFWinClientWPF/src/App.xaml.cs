@@ -23,26 +23,29 @@ namespace Telrino.TBF.WinClientWPF
             base.OnStartup(e);
             // Maps are registered before any view model is touched, since the singleton view
             // models may map server responses as soon as they load.
-            Mapper.CreateMap<TransferDetailResponse, ServerTransfer>()
-                .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.TransferId))
-                .ForMember(dest => dest.Type, opt => opt.MapFrom(src => src.TransferType))
-                .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.TransferStatus))
-                .ForMember(dest => dest.Recipients, opt => opt.MapFrom(src => src.TransferRecipients))
-                .ForMember(dest => dest.SentTo, opt => opt.MapFrom(src => src.RecipientEmail));
+            Mapper.Initialize(cfg =>
+            {
+                cfg.CreateMap<TransferDetailResponse, ServerTransfer>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.TransferId))
+                    .ForMember(dest => dest.Type, opt => opt.MapFrom(src => src.TransferType))
+                    .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.TransferStatus))
+                    .ForMember(dest => dest.Recipients, opt => opt.MapFrom(src => src.TransferRecipients))
+                    .ForMember(dest => dest.SentTo, opt => opt.MapFrom(src => src.RecipientEmail));
 
-            Mapper.CreateMap<FileDetailResponse, ServerFile>()
-                .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.FileId))
-                .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.FileStatus));
+                cfg.CreateMap<FileDetailResponse, ServerFile>()
+                    .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.FileId))
+                    .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.FileStatus));
 
-            Mapper.CreateMap<TransferRecipientResponse, ServerTransferRecipient>()
-                .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.TransferRecipientStatus));
+                cfg.CreateMap<TransferRecipientResponse, ServerTransferRecipient>()
+                    .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.TransferRecipientStatus));
 
-            // Reverse map for sending files back to the service; Description has no counterpart on
-            // ServerFile, so it is ignored to keep the configuration complete.
-            Mapper.CreateMap<ServerFile, FileDetailResponse>()
-                .ForMember(dest => dest.FileId, opt => opt.MapFrom(src => src.Id))
-                .ForMember(dest => dest.FileStatus, opt => opt.MapFrom(src => src.Status))
-                .ForMember(dest => dest.Description, opt => opt.Ignore());
+                // Reverse map for sending files back to the service; Description has no counterpart on
+                // ServerFile, so it is ignored to keep the configuration complete.
+                cfg.CreateMap<ServerFile, FileDetailResponse>()
+                    .ForMember(dest => dest.FileId, opt => opt.MapFrom(src => src.Id))
+                    .ForMember(dest => dest.FileStatus, opt => opt.MapFrom(src => src.Status))
+                    .ForMember(dest => dest.Description, opt => opt.Ignore());
+            });
             
             var window = new MainWindow();
             var vm = MainViewModel.Instance;

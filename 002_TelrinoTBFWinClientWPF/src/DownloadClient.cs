@@ -299,11 +299,11 @@ namespace Telrino.TBF.WinClientWPF
                                 DispatcherPriority.Normal, (Action)(() =>
                                 {
                                     //update transfer
-                                    fileDownload.Status = fileDownload.Stopped ? DownloadStatus.Paused : DownloadStatus.Started;
+                                    fileDownload.Status = fileDownload.Stopped ? DownloadStatus.Paused : DownloadStatus.Downloading;
                                     fileDownload.BytesTransferred = e.BytesTransferred;
                                     fileDownload.ProgressPercentage = e.ProgressPercentage;
 
-                                    transferDownload.Status = transferDownload.Stopped ? DownloadStatus.Paused : DownloadStatus.Started;
+                                    transferDownload.Status = transferDownload.Stopped ? DownloadStatus.Paused : DownloadStatus.Downloading;
                                     transferDownload.BytesTransferred = e.BytesTransferred + bytesCompleted;
                                     transferDownload.ProgressPercentage =
                                         (int)(100 * transferDownload.BytesTransferred / transferDownload.TotalBytes);
@@ -453,7 +453,7 @@ namespace Telrino.TBF.WinClientWPF
                     Application.Current.Dispatcher.BeginInvoke(
                         DispatcherPriority.Normal, (Action)(() =>
                         {
-                            fileDownload.Status = fileDownload.Stopped ? DownloadStatus.Paused : DownloadStatus.Started;
+                            fileDownload.Status = fileDownload.Stopped ? DownloadStatus.Paused : DownloadStatus.Downloading;
                             fileDownload.BytesTransferred = e.BytesTransferred;
                             fileDownload.ProgressPercentage = e.ProgressPercentage;
                         }));

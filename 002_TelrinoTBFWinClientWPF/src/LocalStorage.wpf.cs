@@ -39,7 +39,7 @@ namespace Telrino.TBF.WinClientWPF
         }
         private void zip_ExtractProgress(object sender, ExtractProgressEventArgs e)
         {
-            if (e.EventType == ZipProgressEventType.Extracting_BeforeWriteEntry)
+            if (e.EventType == ZipProgressEventType.Extracting_BeforeExtractEntry)
             {
                 Console.WriteLine(e.BytesTransferred);
             }
@@ -47,7 +47,7 @@ namespace Telrino.TBF.WinClientWPF
 
         private void zip_SaveProgress(object sender, SaveProgressEventArgs e)
         {
-            if (e.EventType == ZipProgressEventType.Saving_BeforeSaveEntry)
+            if (e.EventType == ZipProgressEventType.Saving_BeforeWriteEntry)
             {
                 Console.WriteLine(e.BytesTransferred);
             }

@@ -1,6 +1,4 @@
 using Telrino.TBF.WinClientWPF.Models;
-using Telrino.TBF.WinClientWPF.ViewModels.MasterModels;
-using Telrino.TBF.WinClientWPF.ViewModels.TargetModels;
 
 namespace Telrino.TBF.WinClientWPF.Converters
 {

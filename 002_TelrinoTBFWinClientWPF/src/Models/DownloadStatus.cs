@@ -6,6 +6,7 @@ namespace Telrino.TBF.WinClientWPF.Models
         /// Lifecycle of a single download; Cancelled and Completed are end states.
         /// </summary>
         Initializing,
+        Queued,
         Downloading,
         Paused,
         Cancelled,

@@ -159,7 +159,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                     else if (!sendWithS3 && file.IsStarted && file.ApiUploadURL != "")
                     {
                         long uploadedBytes;
-                        if (file.TypeStorage == FileLocation.IsolatedStore)
+                        if (file.TypeStorage == FileLocation.IsolatedStorage)
                         {
                             file.Length = iso.GetFileLength(Id, file.Name);
                         }
@@ -204,7 +204,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                     }
                     
                     Console.WriteLine("Working on file " + file.Id);
-                    if (file.TypeStorage == FileLocation.IsolatedStore)
+                    if (file.TypeStorage == FileLocation.IsolatedStorage)
                     {
                         file.Length = iso.GetFileLength(Id, file.Name);
                     }
@@ -270,7 +270,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                             tdvm.DownloadPageUrl = transferResponse.DownloadUrl;
                             tdvm.Size = transferResponse.Size;
                             tdvm.CreatedDateTime = transferResponse.CreatedDateTime;
-                            tdvm.DetailStatus = DetailStatus = TransferDetailStatus.Complete;
+                            tdvm.DetailStatus = DetailStatus = TransferDetailStatus.Available;
                             tdvm.Status = transferResponse.TransferStatus;
 
                             foreach (var file in tdvm.Files)
@@ -387,7 +387,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                 end = 0;
             var chunkSize = 1048576;
             var uploadURL = new Uri(apiUploadURL);
-            bool isolated = file.TypeStorage == FileLocation.IsolatedStore;
+            bool isolated = file.TypeStorage == FileLocation.IsolatedStorage;
             if (file.Length > chunkSize)
             {
                 // Number of chunks left, e.g. a 2,500,000-byte file resumed at 0 gives
@@ -633,7 +633,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                             {
                                 // The progress callback reports a cumulative count per part, so
                                 // only the increase since the last callback is added.
-                                s3api.UploadPart(chunk.Index, chunk.Position, (object s, Amazon.S3.Model.UploadPartProgressArgs e) =>
+                                s3api.UploadPart(chunk.Index, chunk.Position, (object s, Amazon.Runtime.StreamTransferProgressArgs e) =>
                                 {
                                     //if we were aborted don't count this as processed bytes since we will reupload this chunk
                                     if (handles[chunk.ThreadId].ThreadState == System.Threading.ThreadState.Running)

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using System.Reflection;
 using Telrino.TBF.ApiClient.Utilities;
-using Telrino.TBF.WinClientWPF.Helpers;
 
 namespace Telrino.TBF.WinClientWPF.ViewModels
 {

@@ -17,8 +17,6 @@ using Microsoft.Win32;
 using System.IO;
 using System.Windows.Controls;
 using AutoMapper;
-using Telrino.TBF.WinClientWPF.Dialogs;
-using Telrino.TBF.WinClientWPF.Windows;
 
 namespace Telrino.TBF.WinClientWPF.ViewModels
 {

@@ -141,11 +141,11 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
         }
 
         /// <summary>
-        /// Any of these four states counts as finished, including Expired and Suspended.
+        /// Any of these three states counts as finished, including Expired and Suspended.
         /// </summary>
         public bool TransferCompleted {
             get {
-                return (DetailStatus == TransferDetailStatus.Available || DetailStatus == TransferDetailStatus.Success || DetailStatus == TransferDetailStatus.Expired || DetailStatus == TransferDetailStatus.Suspended);
+                return (DetailStatus == TransferDetailStatus.Available || DetailStatus == TransferDetailStatus.Expired || DetailStatus == TransferDetailStatus.Suspended);
             }
         }
 
@@ -208,6 +208,9 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
             _timeRemaining = new TimeSpan();
             _incompleteTransfer = incompleteTransfer;
         }
+
+        public QueuedTransferDetailViewModel(LocalTransfer localTransfer)
+            : this(localTransfer.IncompleteTransfer, localTransfer.ServerTransfer) { }
 
         /// <summary>
         /// With no saved local state a blank IncompleteTransfer is used, which supplies the default
@@ -316,9 +319,9 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
             // as the queue, in the same order.
             int i = 0;
             foreach (var itf in fileQueue) {
-                if (itf.TypeStorage == StorageType.Local) {
-                    // Only local files are moved into the transfer's isolated storage; cloud
-                    // entries are uploaded from their source.
+                if (itf.TypeStorage == FileLocation.IsolatedStorage) {
+                    // Only zipped folders, staged in isolated storage, are moved into the
+                    // transfer's folder there; plain files are uploaded from their path.
                     IncompleteTransfer.iso.MoveTransferFile(it.Id, itf.Name);
                 }
 

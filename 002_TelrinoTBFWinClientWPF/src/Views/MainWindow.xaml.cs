@@ -1,0 +1,46 @@
+using System.ComponentModel;
+using System.Windows;
+using Telrino.TBF.WinClientWPF.Properties;
+using Telrino.TBF.WinClientWPF.ViewModels;
+
+namespace Telrino.TBF.WinClientWPF.Views
+{
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Runs after each login: puts the icon in the notification area even while the window
+        /// stays hidden, and opens on the sent transfers.
+        /// </summary>
+        public void Init()
+        {
+            if (!NotifyIcon.IsCreated)
+            {
+                NotifyIcon.ForceCreate(false);
+            }
+            tabControlTransfers.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// With close-to-tray on and the tray icon shown, closing hides the window; otherwise it
+        /// quits the client.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            var viewModel = MainViewModel.Instance;
+            if (Settings.Default.CloseToTray && Settings.Default.EnableNotificationAreaIcon)
+            {
+                e.Cancel = true;
+                viewModel.HideCommand.Execute(null);
+            }
+            else
+            {
+                viewModel.QuitCommand.Execute(null);
+            }
+        }
+    }
+}

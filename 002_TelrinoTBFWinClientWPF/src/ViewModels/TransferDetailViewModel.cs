@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Input;
 using Telrino.TBF.WinClientWPF.Models;
 
 namespace Telrino.TBF.WinClientWPF.ViewModels
@@ -10,6 +12,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
     public class TransferDetailViewModel : ViewModelBase
     {
         protected ServerTransfer _transfer;
+        private ICommand _downloadTransferCommand;
 
         public TransferDetailViewModel(ServerTransfer transfer)
         {
@@ -84,6 +87,48 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 _transfer.CreatedDateTime = value;
                 OnPropertyChanged("CreatedDateTime");
             }
+        }
+
+        /// <summary>
+        /// The user's own transfer downloads without its password.
+        /// </summary>
+        protected virtual bool OwnedByUser
+        {
+            get { return false; }
+        }
+
+        public ICommand DownloadTransferCommand
+        {
+            get
+            {
+                return _downloadTransferCommand ?? (_downloadTransferCommand = new RelayCommand(downloadTransfer, () => _transfer.Status == "Available"));
+            }
+        }
+
+        /// <summary>
+        /// Queues the whole transfer, file by file, in the downloads list and opens it.
+        /// </summary>
+        private void downloadTransfer()
+        {
+            var download = new TransferDownload
+            {
+                Id = _transfer.Id,
+                Name = _transfer.Title,
+                TotalBytes = _transfer.Size,
+                Status = DownloadStatus.Queued,
+                PasswordProtected = _transfer.PasswordProtected,
+                OwnedByUser = OwnedByUser,
+                FileDownloads = _transfer.Files.Select(f => new FileDownload
+                {
+                    Id = f.Id,
+                    Name = f.Name,
+                    TotalBytes = f.Size,
+                    Status = DownloadStatus.Queued,
+                    PasswordProtected = _transfer.PasswordProtected
+                }).ToList()
+            };
+            MainViewModel.Instance.DownloadsListViewModel.AddDownload(download);
+            MainViewModel.Instance.OpenDownloadsListCommand.Execute(null);
         }
 
         /// <summary>

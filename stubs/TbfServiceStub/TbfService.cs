@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Amazon.SecurityToken.Model;
 using Telrino.TBF.ApiClient;
 using Telrino.TBF.ApiClient.Models;
@@ -32,6 +33,10 @@ namespace TbfServiceStub
     public class TbfService : StubHost
     {
         private const string S3Bucket = "tbf-stub";
+        /// <summary>
+        /// The installer stand-in offered with the Windows client version, beside the program.
+        /// </summary>
+        private const string InstallerName = "TelrinoTBFSetup.cmd";
 
         private readonly StubData data;
         private readonly S3Stub s3;
@@ -69,6 +74,17 @@ namespace TbfServiceStub
             if (method == "GET" && (m = Regex.Match(path, "^/download/([0-9a-f-]+)/([0-9a-f]+)$")).Success)
             {
                 return Download(request, Guid.Parse(m.Groups[1].Value), m.Groups[2].Value);
+            }
+
+            if (method == "GET" && path == "/versions.xml")
+            {
+                return new StubReply() { Body = Encoding.UTF8.GetBytes(new XElement("VersionInfo",
+                    new XElement("Title", "TransferBigFiles Desktop Client"), new XElement("Version", data.WindowsClientVersion),
+                    new XElement("ReleaseDate", System.Xml.XmlConvert.ToString(DateTime.Today, System.Xml.XmlDateTimeSerializationMode.RoundtripKind)), new XElement("Url", InstallerUrl)).ToString()) };
+            }
+            if (method == "GET" && path == "/installer/" + InstallerName)
+            {
+                return new StubReply() { ContentType = "application/octet-stream", Body = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, InstallerName)) };
             }
 
             lock (sync)
@@ -134,13 +150,18 @@ namespace TbfServiceStub
                             StorageQuotaResponse quota = new StorageQuotaResponse() { UploadDeviceType = UploadDeviceType.Windows, StorageSpace = user.Plan.PlanStorageSpace, StorageUsed = used, StorageFree = user.Plan.PlanStorageSpace - used };
                             return Ok(new List<StorageResponse>() { new StorageResponse() { StorageQuotas = new List<StorageQuotaResponse>() { quota } } });
                         case "/upgrade/windowsclientversion":
-                            return Ok(new List<WindowsAppVersionResponse>() { new WindowsAppVersionResponse() { VersionNumber = data.WindowsClientVersion } });
+                            return Ok(new List<WindowsAppVersionResponse>() { new WindowsAppVersionResponse() { VersionNumber = data.WindowsClientVersion, UpgradeUrl = InstallerUrl } });
                         case "/upgrade/cliclientversion":
                             return Ok(new List<CLIClientVersionResponse>() { new CLIClientVersionResponse() { VersionNumber = data.CliClientVersion } });
                     }
                 }
                 return Error(404, null, "No such resource.");
             }
+        }
+
+        private string InstallerUrl
+        {
+            get { return BaseUrl + "/installer/" + InstallerName; }
         }
 
         private StubReply Login(LoginRequest login)

@@ -177,5 +177,19 @@ namespace Telrino.TBF.WinClientWPF.Properties {
                 this["PreferredLocationId"] = value;
             }
         }
+        
+        /// <summary>
+        /// The versions XML that Check for Updates reads; the default is the service stand-in's.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8080/versions.xml")]
+        public string VersionsXmlUrl {
+            get {
+                return ((string)(this["VersionsXmlUrl"]));
+            }
+            set {
+                this["VersionsXmlUrl"] = value;
+            }
+        }
     }
 }

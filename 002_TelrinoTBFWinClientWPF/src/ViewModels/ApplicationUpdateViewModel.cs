@@ -3,6 +3,8 @@ using System.Net;
 using System.ComponentModel;
 using System.Windows;
 using System.Diagnostics;
+using System.IO;
+using System.Reflection;
 using System.Windows.Input;
 
 using Telrino.TBF.WinClientWPF.Views;
@@ -21,13 +23,26 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
         private ICommand _closeWindowCommand;
         private ICommand _downloadAndInstallUpdateCommand;
         private int _percentComplete;
+        private string _message;
 
         public ApplicationUpdateWindow Window { get; set; }
 
         public ApplicationUpdateViewModel()
         {
-            _downloadUrl = "https://updates.example/download/file/00000000-0000-0000-0000-000000000000?rid=RID_PLACEHOLDER";
-            _localInstallerPath = "C:/Users/user/Desktop/TransferBigFiles.msi";
+            _message = "Checking for updates...";
+        }
+
+        public string Message
+        {
+            get
+            {
+                return _message;
+            }
+            set
+            {
+                _message = value;
+                OnPropertyChanged("Message");
+            }
         }
 
         public ICommand CloseWindowCommand
@@ -52,7 +67,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 {
                     _downloadAndInstallUpdateCommand = new RelayCommand(
                         () => DownloadUpdate(new Uri(_downloadUrl), _localInstallerPath),
-                        () => true);
+                        () => _downloadUrl != null);
                 }
                 return _downloadAndInstallUpdateCommand;
             }
@@ -130,7 +145,24 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
         {
             PercentComplete = 100;
 
+            if (e.Error != null)
+            {
+                Message = "Unable to check for updates: " + e.Error.Message;
+                return;
+            }
+
             var versionInfo = SerializerUtil.DeserializeGeneric<VersionInfo>(e.Result);
+            // Only a newer version offers its installer, which is downloaded into the temp folder.
+            if (new Version(versionInfo.Version) > Assembly.GetExecutingAssembly().GetName().Version)
+            {
+                _downloadUrl = versionInfo.Url;
+                _localInstallerPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(new Uri(versionInfo.Url).LocalPath));
+                Message = "Version " + versionInfo.Version + " is available.";
+            }
+            else
+            {
+                Message = "The client is up to date.";
+            }
         }
 
         private void DownloadXmlProgress(object sender, DownloadProgressChangedEventArgs e)

@@ -154,6 +154,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 			jumpList.Apply();
 			// Resumes only after the queued list has been loaded above.
 			QueuedTransferListViewModel.ResumeTransfers();
+			QueuedTransferListViewModel.Init();
 			if (Profile.Instance.FilePaths.Count > 0) {
 				HandleFiles(Profile.Instance.FilePaths.ToArray());
 				// Cleared so the same pending files are not opened again.
@@ -652,6 +653,13 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 		}
 
 		private void checkForUpdates() {
+			var window = new ApplicationUpdateWindow();
+			var viewModel = new ApplicationUpdateViewModel { Window = window };
+			viewModel.RequestClose += window.Close;
+			window.DataContext = viewModel;
+			window.Owner = Window.GetWindow(Application.Current.MainWindow);
+			viewModel.CheckForUpdates(new Uri(Properties.Settings.Default.VersionsXmlUrl));
+			window.ShowDialog();
 		}
 
 		private void toggleStartup() {

@@ -92,8 +92,7 @@ namespace TelrinoTBF.Tests
             using (TbfService service = new TbfService(StubData.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubdata.xml")), 0, s3))
             {
                 service.Start();
-                TbfApiWrapper api = new TbfApiWrapper(new TbfCredentials(), service.BaseUrl);
-                api.Credentials = new TbfCredentials(api.Login(new LoginRequest() { Email = "demo@example.com", Password = "demo-password" }).Response.ApiTokenId);
+                TbfApiWrapper api = ServiceFixture.SignIn(service);
                 TransferDetailResponse created = api.CreateTransferAndFiles(new CreateTransferRequest()
                 {
                     TransferRequest = new TransferRequest() { Title = "s3" },

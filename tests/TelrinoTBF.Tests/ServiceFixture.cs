@@ -25,7 +25,12 @@ namespace TelrinoTBF.Tests
         /// </summary>
         public TbfApiWrapper SignIn(string email = "demo@example.com", string password = "demo-password")
         {
-            TbfApiWrapper api = new TbfApiWrapper(new TbfCredentials(), Service.BaseUrl);
+            return SignIn(Service, email, password);
+        }
+
+        public static TbfApiWrapper SignIn(TbfService service, string email = "demo@example.com", string password = "demo-password")
+        {
+            TbfApiWrapper api = new TbfApiWrapper(new TbfCredentials(), service.BaseUrl);
             api.Credentials = new TbfCredentials(api.Login(new LoginRequest() { Email = email, Password = password }).Response.ApiTokenId);
             return api;
         }

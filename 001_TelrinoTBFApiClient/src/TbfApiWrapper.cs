@@ -451,9 +451,10 @@ namespace Telrino.TBF.ApiClient {
 				responseXml = ExecuteRequest(getApiDownloadUrl);
             }
             catch (WebException err) {   
-                // The request is not disposed on this path. Its status is read here before it is
-                // returned.
-                return new ErrorApiResponse<DownloadUrlFileResponse>(ResponseErrorCode.FileDownloadNotAuthorized, getApiDownloadUrl.HttpStatusCode.ToString(), getApiDownloadUrl.HttpStatusDescription);
+                // The status is read before the request is disposed, which closes the reply.
+                var error = new ErrorApiResponse<DownloadUrlFileResponse>(ResponseErrorCode.FileDownloadNotAuthorized, getApiDownloadUrl.HttpStatusCode.ToString(), getApiDownloadUrl.HttpStatusDescription);
+                getApiDownloadUrl.Dispose();
+                return error;
             }
             getApiDownloadUrl.Dispose();
 			DownloadUrlFileResponse downloadUrlFileResponse = new DownloadUrlFileResponse();

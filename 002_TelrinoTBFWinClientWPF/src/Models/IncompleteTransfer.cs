@@ -371,7 +371,7 @@ namespace Telrino.TBF.WinClientWPF.Models
         /// <summary>
         /// Sends the byte range from start to the end of the file in 1 MiB requests. Files of 1 MiB
         /// or less go in one request read whole from the start. The file is marked Complete only if
-        /// every read succeeded.
+        /// every chunk was read and sent.
         /// </summary>
         public void Upload(string apiUploadURL, IncompleteTransferFile file, Guid transferId, QueuedTransferDetailViewModel tdvm, long start = 0)
         {
@@ -511,7 +511,8 @@ namespace Telrino.TBF.WinClientWPF.Models
                     }
                 }
 
-                if (!hasError)
+                // A pause skips the chunks left, so start is short of the file's end.
+                if (!hasError && start >= file.Length)
                 {
                     file.Status = "Complete";
                 }

@@ -219,7 +219,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
         public QueuedTransferDetailViewModel(ServerTransfer t) : this(new IncompleteTransfer(), t) { }
 
         private void cancelTransfer() {
-            MainViewModel.Instance.SentTransferListViewModel.CollectionView.MoveCurrentTo(this);
+            MainViewModel.Instance.QueuedTransferListViewModel.CollectionView.MoveCurrentTo(this);
             if (MessageBox.Show("Are you sure you want to cancel the transfer?", "Cancel Transfer", MessageBoxButton.YesNo, MessageBoxImage.None, MessageBoxResult.No) == MessageBoxResult.Yes) {
                 Action cancel = new Action(doCancelTransfer);
                 // BeginInvoke runs the cancel on a thread-pool thread; no callback is passed, so
@@ -310,6 +310,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
             
             DetailStatus = TransferDetailStatus.InProgress;
             BytesTransferred = 0;
+            Size = 0;
             BytesRecentlyTransferred = 0;
             TimeRemaining = new TimeSpan(0, 0, 0);
             TransferRate = 0;
@@ -325,7 +326,6 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
                     IncompleteTransfer.iso.MoveTransferFile(it.Id, itf.Name);
                 }
 
-                // Size accumulates onto its existing value rather than being reset first.
                 Size += itf.Size;
                 itf.IsStarted = false;
                 itf.Status = "Incomplete";//don't localize this, the server depends upon it

@@ -170,8 +170,9 @@ namespace Telrino.TBF.WinClientWPF
 
             Task.Factory.StartNew(() =>
             {
-                // calculate already downloaded bytes
-                long bytesCompleted = transferDownload.FileDownloads.Sum(x => x.BytesTransferred);
+                // calculate already downloaded bytes: a partly downloaded file's progress reports
+                // count from its start, so only completed files are counted here
+                long bytesCompleted = transferDownload.FileDownloads.Where(x => x.Status == DownloadStatus.Completed).Sum(x => x.TotalBytes);
 
                 // A resumed transfer keeps its saved Path; choosing a new folder would orphan the
                 // partly downloaded files.
@@ -195,10 +196,10 @@ namespace Telrino.TBF.WinClientWPF
                     Directory.CreateDirectory(transferDownload.Path);
                 }
 
-                // A count of 1 means each file's download must finish or stop (its Completed or
-                // Stopped handler releases the semaphore) before the loop moves to the next file,
+                // The count starts at 0, so each file's download must finish or stop (its Completed
+                // or Stopped handler releases the semaphore) before the loop moves to the next file,
                 // so files in a transfer download one at a time.
-                var semaphore = new SemaphoreSlim(MAX_CONCURRENT_DOWNLOADS);
+                var semaphore = new SemaphoreSlim(0, MAX_CONCURRENT_DOWNLOADS);
                 // Shared across all files of the transfer, so the user is asked for the password
                 // once and it is reused for later files.
                 SecureString password = null;

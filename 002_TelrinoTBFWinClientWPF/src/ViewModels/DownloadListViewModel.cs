@@ -205,6 +205,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 
                 foreach (var file in transfer.FileDownloads)
                 {
+                    file.Status = DownloadStatus.Cancelled;
                     file.BytesTransferred = 0;
                     file.ProgressPercentage = 0;
                     

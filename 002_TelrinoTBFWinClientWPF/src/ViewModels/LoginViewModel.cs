@@ -382,12 +382,11 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
         }
 
         /// <summary>
-        /// Called only after a successful login. RememberMe is forced on, so the email, the
-        /// encrypted password and the flag are saved every time.
+        /// Called only after a successful login. The email and the encrypted password are saved
+        /// only when RememberMe is on; the flag is saved every time.
         /// </summary>
         private void saveLogin(string email, SecureString password)
         {
-            _rememberMe = true;
             if (_rememberMe)
             {
                 Properties.Settings.Default.Email = email;

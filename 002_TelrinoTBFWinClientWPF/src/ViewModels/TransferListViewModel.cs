@@ -84,11 +84,12 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             {
                 var transfer = (TransferDetailViewModel)item;
 
-                // An empty query keeps every item; otherwise a case-insensitive substring of the
-                // title or of any file name matches, e.g. "rep" matches "Q3 Report.pdf".
-                return SearchQuery == string.Empty
+                // Hidden (deleted) transfers stay out. An empty query keeps every other item;
+                // otherwise a case-insensitive substring of the title or of any file name matches,
+                // e.g. "rep" matches "Q3 Report.pdf".
+                return transfer.ShowInHistory && (SearchQuery == string.Empty
                 || transfer.Title.IndexOf(SearchQuery, System.StringComparison.OrdinalIgnoreCase) >= 0
-                || transfer.Files.ToList().Exists(f => f.Name.IndexOf(_searchQuery, System.StringComparison.OrdinalIgnoreCase) >= 0);
+                || transfer.Files.ToList().Exists(f => f.Name.IndexOf(_searchQuery, System.StringComparison.OrdinalIgnoreCase) >= 0));
             };
         }
     }

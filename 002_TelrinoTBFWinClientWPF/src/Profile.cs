@@ -87,7 +87,8 @@ namespace Telrino.TBF.WinClientWPF
             Email = null;
             Name = null;
             FilePaths = new List<string>();
-            Data = null;
+            // An empty configuration, not null: the taskbar timer may still read it after logout.
+            Data = new UserConfiguration(Guid.Empty);
             QueuedTransfers = new List<LocalTransfer>();
             SentTransfers = new List<ServerTransfer>();
             ReceivedTransfers = new List<ServerTransfer>();

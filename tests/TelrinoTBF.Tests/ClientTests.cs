@@ -31,6 +31,13 @@ namespace TelrinoTBF.Tests
         }
 
         [Fact]
+        public void LogoutLeavesAnEmptyConfigurationForTheTaskbarTimer()
+        {
+            Profile.Instance.Init();
+            Assert.Empty(Profile.Instance.Data.IncompleteTransfers);
+        }
+
+        [Fact]
         public void LocalStorageMovesAStagedFileIntoItsTransfer()
         {
             using (LocalStorage storage = new LocalStorage())

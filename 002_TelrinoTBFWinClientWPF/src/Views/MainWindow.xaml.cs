@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Interop;
 using Telrino.TBF.WinClientWPF.Properties;
 using Telrino.TBF.WinClientWPF.ViewModels;
 
@@ -10,18 +11,16 @@ namespace Telrino.TBF.WinClientWPF.Views
         public MainWindow()
         {
             InitializeComponent();
+            // A window handle without showing the window, so it can own dialogs while hidden in the
+            // tray.
+            new WindowInteropHelper(this).EnsureHandle();
         }
 
         /// <summary>
-        /// Runs after each login: puts the icon in the notification area even while the window
-        /// stays hidden, and opens on the sent transfers.
+        /// Runs after each login: opens on the sent transfers.
         /// </summary>
         public void Init()
         {
-            if (!NotifyIcon.IsCreated)
-            {
-                NotifyIcon.ForceCreate(false);
-            }
             tabControlTransfers.SelectedIndex = 0;
         }
 

@@ -28,6 +28,8 @@ namespace Telrino.TBF.WinClientWPF.Views
                 return;
             }
             PasswordField.Password = ConfirmPasswordField.Password = ViewModel.DefaultPassword ?? string.Empty;
+            // An empty default raises no PasswordChanged, so the view model is given the boxes here.
+            PasswordField_PasswordChanged(this, e);
             foreach (var range in ViewModel.BlackoutDates)
             {
                 ExpirationPicker.BlackoutDates.Add(range);

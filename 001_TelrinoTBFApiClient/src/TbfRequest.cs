@@ -132,6 +132,7 @@ namespace Telrino.TBF.ApiClient
         private StreamReader reader;
 
         private bool disposed;
+        private bool callerWritesBody;
 
         private string responseFromServer;
 
@@ -409,10 +410,12 @@ namespace Telrino.TBF.ApiClient
 
         /// <summary>
         /// Builds the request first if needed. The caller must finish writing the body before
-        /// Execute, which closes this stream.
+        /// Execute, which closes this stream. Without a payload set first, the caller writes the
+        /// body and its length is taken from what was written.
         /// </summary>
         public virtual Stream GetRequestStream()
         {
+            callerWritesBody = byteArray == null;
             InitWebRequest();
 
             requestStream = webRequest.GetRequestStream();
@@ -508,9 +511,9 @@ namespace Telrino.TBF.ApiClient
                 // Write the data to the request stream.
                 dataStream.Write(byteArray, 0, byteArray.Length);
             }
-            else
+            else if (!callerWritesBody)
             {
-                // With no buffered body, the declared length is contentLength, which is 0 when no
+                // With no body at all, the declared length is contentLength, which is 0 when no
                 // payload was set.
                 webRequest.ContentLength = contentLength;
             }

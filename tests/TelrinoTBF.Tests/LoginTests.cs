@@ -22,6 +22,12 @@ namespace TelrinoTBF.Tests
             Assert.True(response.Success);
             Assert.NotEqual(System.Guid.Empty, response.Response.ApiTokenId);
             Assert.Equal(System.Guid.Parse("0f6b9c1e-3d2a-4c57-9e61-2b7d8a4f5c01"), response.Response.UserConfirmationCode);
+
+            // The same login with its body written to the request stream instead of set first.
+            TbfApiRequest streamed = new TbfApiRequest(fixture.Service.BaseUrl + "/auth/login", "POST");
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(Telrino.TBF.ApiClient.Utilities.SerializerUtil.SerializeGeneric(new LoginRequest() { Email = "demo@example.com", Password = "demo-password" }));
+            streamed.GetRequestStream().Write(body, 0, body.Length);
+            Assert.Contains("<ApiTokenId>", streamed.Execute());
         }
 
         [Fact]

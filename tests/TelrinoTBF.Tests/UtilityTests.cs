@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Ionic.Zip;
 using Telrino.TBF.ApiClient;
 using Telrino.TBF.ApiClient.Models;
@@ -17,6 +18,10 @@ namespace TelrinoTBF.Tests
             TbfResult<PlanResponse> back = SerializerUtil.DeserializeGeneric<TbfResult<PlanResponse>>(xml);
             Assert.Equal(200, back.ErrorCode);
             Assert.Equal("Pro", back.Data[0].PlanName);
+
+            AccountSummaryResponse summary = SerializerUtil.DeserializeGeneric<AccountSummaryResponse>(
+                "<AccountSummary><StorageSummaries><StorageSummary><FileCount>3</FileCount></StorageSummary></StorageSummaries></AccountSummary>");
+            Assert.Equal(3, summary.StorageSummaries.Single().FileCount);
         }
 
         [Fact]

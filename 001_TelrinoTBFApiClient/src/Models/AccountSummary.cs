@@ -21,9 +21,6 @@ namespace Telrino.TBF.ApiClient.Models
     [XmlType(TypeName = "AccountSummary")]
     public class AccountSummaryResponse
     {
-        /// <summary>
-        /// Private, so callers cannot read the summaries from this class.
-        /// </summary>
-        private List<StorageSummary> StorageSummaries { get; set; }
+        public List<StorageSummary> StorageSummaries { get; set; }
     }
 }

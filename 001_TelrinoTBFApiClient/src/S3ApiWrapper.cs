@@ -169,15 +169,24 @@ namespace Telrino.TBF.ApiClient
                 StorageClass = s3Settings.ReducedRedundancy ? S3StorageClass.ReducedRedundancy : S3StorageClass.Standard
             };
 
-            //if were are resuming an upload that we don't have the upload id for, create a new multipart upload
-            if (uploadId == null)
+            try
             {
-                s3ApiWrapper.uploadId = s3ApiWrapper.s3Client.InitiateMultipartUpload(initRequest).UploadId;
+                //if were are resuming an upload that we don't have the upload id for, create a new multipart upload
+                if (uploadId == null)
+                {
+                    s3ApiWrapper.uploadId = s3ApiWrapper.s3Client.InitiateMultipartUpload(initRequest).UploadId;
+                }
+                else
+                {
+                    s3ApiWrapper.uploadId = uploadId;
+                    s3ApiWrapper.GetUploadedParts();
+                }
             }
-            else
+            catch
             {
-                s3ApiWrapper.uploadId = uploadId;
-                s3ApiWrapper.GetUploadedParts();
+                // The caller never gets this wrapper, so its client is disposed here.
+                s3ApiWrapper.Dispose();
+                throw;
             }
 
             return s3ApiWrapper;

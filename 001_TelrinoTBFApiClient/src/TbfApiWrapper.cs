@@ -58,7 +58,8 @@ namespace Telrino.TBF.ApiClient {
         /// <summary>
         /// Applies the wrapper's proxy choice to the request, sends it, and files a crash report
         /// when the server returns HTTP 500. The reply body is returned in every case, including
-        /// the 500 reply.
+        /// the 500 reply. When no reply arrives the request is disposed here, since its callers
+        /// then return at once.
         /// </summary>
         public string ExecuteRequest(TbfApiRequest request) {
             //configure proxy
@@ -71,6 +72,9 @@ namespace Telrino.TBF.ApiClient {
             }
 
 			string response = request.Execute();
+			if (response == null) {
+				request.Dispose();
+			}
 			// A crash report is sent only when the server answered with a body and HTTP 500.
 			// Network failures return null and send no report.
 			if (response != null && request.HttpStatusCode == HttpStatusCode.InternalServerError) {
@@ -232,6 +236,7 @@ namespace Telrino.TBF.ApiClient {
 				TbfResult<TransferDetailResponse> transferResults = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
 				transfers = transferResults.Data;
 			} catch (Exception e) {
+				return new ErrorApiResponse<List<TransferDetailResponse>>(ResponseErrorCode.UnexpectedServerError);
 			}
 			return new SuccessApiResponse<List<TransferDetailResponse>>(transfers, null);
 		}
@@ -252,6 +257,7 @@ namespace Telrino.TBF.ApiClient {
                 TbfResult<TransferDetailResponse> transferResults = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
                 transfers = transferResults.Data;
             } catch (Exception e) {
+                return new ErrorApiResponse<List<TransferDetailResponse>>(ResponseErrorCode.UnexpectedServerError);
             }
             return new SuccessApiResponse<List<TransferDetailResponse>>(transfers, null);
         }
@@ -276,6 +282,7 @@ namespace Telrino.TBF.ApiClient {
 				TbfResult<TransferDetailResponse> transferResults = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
 				transfers = transferResults.Data;
 			} catch (Exception e) {
+				return new ErrorApiResponse<List<TransferDetailResponse>>(ResponseErrorCode.UnexpectedServerError);
 			}
 			return new SuccessApiResponse<List<TransferDetailResponse>>(transfers, null);
 		}
@@ -600,10 +607,13 @@ namespace Telrino.TBF.ApiClient {
 			Uri getUserInfo = new Uri(string.Format(API_GET_USER_DETAILS, this.WebApiUrl));
 			TbfApiRequest getApiRequest = new TbfApiRequest(getUserInfo,"GET");
 			getApiRequest.Credentials = this.Credentials;
-			// Like GetAllRecipients, this bypasses ExecuteRequest. A null reply lands in the catch
-			// and returns success with null data.
+			// Like GetAllRecipients, this bypasses ExecuteRequest.
 			responseXml = getApiRequest.Execute();
             getApiRequest.Dispose();
+			if(responseXml == null) {
+				Console.WriteLine("Unable to reach server.");
+				return new ErrorApiResponse<UserDetailResponse>(ResponseErrorCode.NetworkFailure);
+			}
 
 			UserDetailResponse response = null;
 			try {
@@ -619,10 +629,12 @@ namespace Telrino.TBF.ApiClient {
             Uri getUserPlan = new Uri(string.Format(API_GET_CURRENT_ACCOUNT_PLAN, this.WebApiUrl));
             TbfApiRequest getApiRequest = new TbfApiRequest(getUserPlan, "GET");
             getApiRequest.Credentials = this.Credentials;
-            // There is no null check here. An unreachable server gives success with null data
-            // rather than NetworkFailure.
             string responseXml = this.ExecuteRequest(getApiRequest);
             getApiRequest.Dispose();
+            if (responseXml == null) {
+                Console.WriteLine("Unable to reach server.");
+                return new ErrorApiResponse<PlanResponse>(ResponseErrorCode.NetworkFailure);
+            }
 
             PlanResponse response = null;
             try {
@@ -640,6 +652,10 @@ namespace Telrino.TBF.ApiClient {
             getApiRequest.Credentials = this.Credentials;
             string responseXml = this.ExecuteRequest(getApiRequest);
             getApiRequest.Dispose();
+            if (responseXml == null) {
+                Console.WriteLine("Unable to reach server.");
+                return new ErrorApiResponse<StorageResponse>(ResponseErrorCode.NetworkFailure);
+            }
 
             StorageResponse response = null;
             try {

@@ -61,15 +61,24 @@ namespace Telrino.TBF.ApiClient.Utilities
                     throw new ZipException("Invalid zip compression level: " + compressionLevel + ". Level must be within 0-9");
             }
 
-            ZipSubdirectory(di, searchPattern,  "");
+            // The archive is disposed once saved, or when adding or saving fails; before this
+            // point it holds no files.
+            try
+            {
+                ZipSubdirectory(di, searchPattern,  "");
 
-            
-            // For a folder named Docs, this is the temp path plus "\Docs.zip".
-            string path = Path.GetTempPath() + @"\" + di.Name + ".zip";
+                
+                // For a folder named Docs, this is the temp path plus "\Docs.zip".
+                string path = Path.GetTempPath() + @"\" + di.Name + ".zip";
 
-            zipFile.Save(path);
+                zipFile.Save(path);
 
-            return path;
+                return path;
+            }
+            finally
+            {
+                zipFile.Dispose();
+            }
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 // before use.
                 var securePassword = SecureUtil.DecryptString(Properties.Settings.Default.Password);
                 var loginDelegate = new LoginDelegate(doLogin);
-                loginDelegate.BeginInvoke(_email, securePassword, null, null);
+                loginDelegate.BeginInvoke(_email, securePassword, loginEnded, loginDelegate);
             }
         }
 
@@ -192,11 +192,27 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             Message = "";
             LoggingIn = true;
             var loginDelegate = new LoginDelegate(doLogin);
-            loginDelegate.BeginInvoke(_email, password, null, null);
+            loginDelegate.BeginInvoke(_email, password, loginEnded, loginDelegate);
         }
 
 
         #region login methods:
+
+        /// <summary>
+        /// Ends the background login; an exception thrown inside it is shown and the login command
+        /// enabled again.
+        /// </summary>
+        private void loginEnded(IAsyncResult result)
+        {
+            try
+            {
+                ((LoginDelegate)result.AsyncState).EndInvoke(result);
+            }
+            catch (Exception)
+            {
+                displayErrorMessage("An error was encountered while logging in. Please try again.");
+            }
+        }
 
         private void displayNewVersion(bool mandatory, Version version = null, string upgradeUrl = null)
         {
@@ -267,7 +283,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 profile.GetCurrentPlan();
                 profile.GetUserInfo();
                 profile.GetStorageSpace();
-                profile.Locations = api.GetLocations().Response;
+                profile.Locations = api.GetLocations().Response ?? profile.Locations;
                 
                 // Uses the first returned location, or falls back to id 1 when the list is empty.
                 profile.PreferredLocation = (profile.Locations.Count > 0) ? profile.Locations[0].LocationId : 1;

@@ -315,7 +315,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 						var task = Task.Factory.StartNew(() => {
 							Profile.Instance.GetStorageSpace();
 							var apiWrapper = ApiClientFactory.GetApiWrapper();
-							Profile.Instance.Locations = apiWrapper.GetLocations().Response;
+							Profile.Instance.Locations = apiWrapper.GetLocations().Response ?? Profile.Instance.Locations;
 						});
 
 					}, () => LoggedIn);

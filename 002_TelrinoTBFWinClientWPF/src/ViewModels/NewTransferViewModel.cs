@@ -430,12 +430,12 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             {
                 var apiClient = ApiClientFactory.GetApiWrapper();
                 
-                session.Locations = apiClient.GetLocations().Response;
+                session.Locations = apiClient.GetLocations().Response ?? session.Locations;
             };
             bwLocations.RunWorkerCompleted += (sender, args) =>
             {
-                // On failure the locations already held by the profile stay in place and nothing
-                // is reselected.
+                // On failure the locations already held by the profile stay in place; nothing is
+                // reselected when the call threw.
                 if (args.Error == null)
                 {
                     selectLocation(session.Locations, preferredLocationId);

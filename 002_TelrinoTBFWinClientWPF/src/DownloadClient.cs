@@ -255,7 +255,7 @@ namespace Telrino.TBF.WinClientWPF
 
                             var errResponse = response as ErrorApiResponse<DownloadUrlFileResponse>;
                             // Only an incorrect password is retried, with a fresh prompt showing
-                            // the error; any other failure ends the loop at the return below.
+                            // the error; any other failure cancels the transfer and ends the loop.
                             if (errResponse.ErrorCode == ResponseErrorCode.FileDownloadNotAuthorized)
                             {
                                 if (errResponse.ErrorMessage == "Incorrect transfer password.")
@@ -264,12 +264,12 @@ namespace Telrino.TBF.WinClientWPF
                                     password = null;
                                     continue;
                                 }
-                                MessageBox.Show("Failed to download transfer: " + errResponse.ErrorMessage, "Error downloading file", MessageBoxButton.OK, MessageBoxImage.Stop);
-                                transferDownload.Status = DownloadStatus.Cancelled;
-                                fileDownload.Status = DownloadStatus.Cancelled;
-                                transferDownload.Stopped = true;
-                                SaveDownloads();
                             }
+                            MessageBox.Show("Failed to download transfer: " + errResponse.ErrorMessage, "Error downloading file", MessageBoxButton.OK, MessageBoxImage.Stop);
+                            transferDownload.Status = DownloadStatus.Cancelled;
+                            fileDownload.Status = DownloadStatus.Cancelled;
+                            transferDownload.Stopped = true;
+                            SaveDownloads();
                             return;
                         } while (tries < MAX_TRIES);
 
@@ -428,8 +428,8 @@ namespace Telrino.TBF.WinClientWPF
                                 password = null;
                                 continue;
                             }
-                            failDownload(fileDownload, "Failed to download file: " + errResponse.ErrorMessage);
                         }
+                        failDownload(fileDownload, "Failed to download file: " + errResponse.ErrorMessage);
                         return;
                     } while (tries < MAX_TRIES);
 

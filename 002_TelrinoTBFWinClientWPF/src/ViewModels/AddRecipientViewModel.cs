@@ -258,21 +258,22 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                     var apiWrapper = ApiClientFactory.GetApiWrapper();
                     transferResponse =
                         apiWrapper.AddRecipients(_transferDetailViewModel.Id, createRecipientRequest).Response;
-                    // With a null response nothing is added locally and the dialog stays open.
+                    // With a null response nothing is added locally and the dialog stays open; the
+                    // callback below then enables Send again.
                     if (transferResponse != null)
                     {
                         // The transfer's recipient list and the profile list feed the UI, so they
                         // are updated on the dispatcher thread.
                         System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action) (() =>
                             {
-                                foreach (RecipientRequest recipient in Recipients)
+                                foreach (RecipientRequest recipient in createRecipientRequest.Recipients)
                                 {
                                     // New entries are shown as Active with the message that was
                                     // sent, without reloading the transfer from the server.
                                     _transferDetailViewModel.Recipients.Add(new ServerTransferRecipient
                                         {
                                             Email = recipient.Email,
-                                            Message = _message,
+                                            Message = createRecipientRequest.Message,
                                             Status = TransferRecipientStatus.Active
                                         });
 
@@ -292,7 +293,23 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                             }));
                     }
                 };
-            addRecipients.BeginInvoke(null, null);
+            addRecipients.BeginInvoke(result =>
+                {
+                    // EndInvoke rethrows an exception from the request, which counts as no response.
+                    try
+                    {
+                        addRecipients.EndInvoke(result);
+                    }
+                    catch (Exception)
+                    {
+                        transferResponse = null;
+                    }
+                    if (transferResponse == null)
+                    {
+                        _started = false;
+                        System.Windows.MessageBox.Show("The recipients could not be added. Please try again.", "Add Recipients");
+                    }
+                }, null);
         }
 
         private bool canSendToRecipients()

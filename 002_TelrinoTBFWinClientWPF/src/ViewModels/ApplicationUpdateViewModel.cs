@@ -173,6 +173,13 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
         private void DownloadUpdateComplete(object sender, AsyncCompletedEventArgs e)
         {
             PercentComplete = 100;
+
+            if (e.Error != null)
+            {
+                Message = "Unable to download the update: " + e.Error.Message;
+                return;
+            }
+
             InstallUpdate();
         }
 

@@ -90,6 +90,12 @@ namespace Telrino.TBF.WinClientWPF
                                 else
                                 {
                                     incomplete.Status = serverTransfer.TransferStatus;
+                                    // A transfer listed without a file list is taken as having no
+                                    // files.
+                                    if (serverTransfer.Files == null)
+                                    {
+                                        serverTransfer.Files = new List<FileDetailResponse>();
+                                    }
                                     foreach (var serverFile in serverTransfer.Files)
                                     {
                                         IncompleteTransferFile incompleteFile;

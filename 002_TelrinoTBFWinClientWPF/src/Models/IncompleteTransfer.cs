@@ -48,7 +48,7 @@ namespace Telrino.TBF.WinClientWPF.Models
         
         /// <summary>
         /// Guards the retry queue in UploadToS3, which part-upload threads enqueue onto while the
-        /// caller thread dequeues.
+        /// caller thread dequeues, and the progress counters those threads share.
         /// </summary>
         private object key = new object();
 
@@ -337,14 +337,17 @@ namespace Telrino.TBF.WinClientWPF.Models
                     tdvm.BytesTransferredDisplay = tdvm.BytesTransferred;
                     var now = DateTime.Now;
                     var timeSinceStarted = now.Subtract(tdvm.LastResumedDateTime);
-                    // The guard protects only the division by elapsed time; a rate of 0 still
-                    // makes the remaining-time division infinite before the cast.
+                    // The guard protects the division by elapsed time; a rate of 0, as before the
+                    // first bytes after a resume, leaves the time remaining as it was.
                     if(timeSinceStarted.TotalSeconds != 0)
                     {
                         tdvm.TransferRate = Math.Round(tdvm.BytesRecentlyTransferred/timeSinceStarted.TotalSeconds, 1);
-                        var seconds = (long)Math.Round((tdvm.Size - tdvm.BytesTransferred) / tdvm.TransferRate);
-                        TimeSpan ts = new TimeSpan(TimeSpan.TicksPerSecond * (seconds));
-                        tdvm.TimeRemaining = ts;
+                        if (tdvm.TransferRate != 0)
+                        {
+                            var seconds = (long)Math.Round((tdvm.Size - tdvm.BytesTransferred) / tdvm.TransferRate);
+                            TimeSpan ts = new TimeSpan(TimeSpan.TicksPerSecond * (seconds));
+                            tdvm.TimeRemaining = ts;
+                        }
                     }
                     else
                     {
@@ -406,7 +409,9 @@ namespace Telrino.TBF.WinClientWPF.Models
                             isfs.Seek(start, SeekOrigin.Begin);
                         }
                     }
-                    catch (Exception) { return; }
+                    // DoTransfer pauses the transfer and tells the user, instead of finalizing
+                    // it without this file.
+                    catch (Exception) { throw; }
                 }
                 else
                 {
@@ -424,7 +429,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                                 fs.Seek(start, SeekOrigin.Begin);
                             }
                         }
-                        catch (Exception) { return; }
+                        catch (Exception) { throw; }
                     }
                     else
                     {
@@ -432,6 +437,9 @@ namespace Telrino.TBF.WinClientWPF.Models
                     }
                 }
 
+                // The streams are closed also when a chunk upload throws.
+                using (fs)
+                using (isfs)
                 for (long j = 0; j < chunks; j++)
                 {
                     if (tdvm.DetailStatus == TransferDetailStatus.InProgress)
@@ -501,7 +509,12 @@ namespace Telrino.TBF.WinClientWPF.Models
                             }
                         }
 
-                        api.UploadChunk(apiUploadURL, data, start, end, file.Length);
+                        // No reply means the chunk was not sent, so it is neither counted nor
+                        // marked Complete.
+                        if (api.UploadChunk(apiUploadURL, data, start, end, file.Length) == null)
+                        {
+                            throw new Exception("The chunk could not be sent.");
+                        }
                         tdvm.BytesTransferred += end - start + 1;
                         ActiveBytesTransferred = tdvm.BytesTransferred;
                         tdvm.BytesRecentlyTransferred += end - start + 1;
@@ -547,7 +560,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                             }
                             catch (Exception)
                             {
-                                return;
+                                throw;
                             }
                         }
                         else
@@ -644,9 +657,13 @@ namespace Telrino.TBF.WinClientWPF.Models
                                             totalProcessedBytes += e.TransferredBytes - bytesDifference;
 
                                             //update this tranfer with the amount of bytes that were recently uploaded
-                                            tdvm.BytesTransferred += e.TransferredBytes - bytesDifference;
-                                            this.ActiveBytesTransferred = tdvm.BytesTransferred;
-                                            tdvm.BytesRecentlyTransferred += e.TransferredBytes - bytesDifference;
+                                            // (the part threads share these counters)
+                                            lock (key)
+                                            {
+                                                tdvm.BytesTransferred += e.TransferredBytes - bytesDifference;
+                                                this.ActiveBytesTransferred = tdvm.BytesTransferred;
+                                                tdvm.BytesRecentlyTransferred += e.TransferredBytes - bytesDifference;
+                                            }
 
                                             bytesDifference = e.TransferredBytes;
                                         }
@@ -669,12 +686,12 @@ namespace Telrino.TBF.WinClientWPF.Models
                                         // twice.
                                         threadChunks.Enqueue(chunk);
                                         retryCount++;
-                                    }
 
-                                    //remove the bytes we have sent since this chunk will need to be uploaded again
-                                    tdvm.BytesTransferred -= totalProcessedBytes;
-                                    ActiveBytesTransferred = tdvm.BytesTransferred;
-                                    tdvm.BytesRecentlyTransferred -= totalProcessedBytes;
+                                        //remove the bytes we have sent since this chunk will need to be uploaded again
+                                        tdvm.BytesTransferred -= totalProcessedBytes;
+                                        ActiveBytesTransferred = tdvm.BytesTransferred;
+                                        tdvm.BytesRecentlyTransferred -= totalProcessedBytes;
+                                    }
                                 }
 
                                 return;
@@ -687,9 +704,13 @@ namespace Telrino.TBF.WinClientWPF.Models
                         for (var i = 0; i < handles.Count; i++)
                         {
                             // ThreadId must be set before Start, because the progress callback
-                            // uses it to find its own thread in the list.
-                            threadChunks.Peek().ThreadId = i;
-                            handles[i].Start(threadChunks.Dequeue());
+                            // uses it to find its own thread in the list. Threads already started
+                            // may requeue a failed part meanwhile, so the queue is locked.
+                            lock (key)
+                            {
+                                threadChunks.Peek().ThreadId = i;
+                                handles[i].Start(threadChunks.Dequeue());
+                            }
                         }
 
                         foreach (var handle in handles)

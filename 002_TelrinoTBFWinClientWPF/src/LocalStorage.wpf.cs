@@ -175,7 +175,7 @@ namespace Telrino.TBF.WinClientWPF
             {
                 // Only IsolatedStorageException is rewrapped; other failures pass through
                 // unchanged.
-                throw new Exception("An error occurred while reading the isolated storage file location. Exception message: {0}" + e.Message);
+                throw new Exception("An error occurred while reading the isolated storage file location. Exception message: " + e.Message, e);
             }
         }
 

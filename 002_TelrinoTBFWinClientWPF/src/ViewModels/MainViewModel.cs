@@ -121,6 +121,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 
 					// Any registry or path failure is swallowed and leaves WillStartup false.
 					WillStartup = regString != null && regString.IndexOf(path, StringComparison.OrdinalIgnoreCase) != -1;
+					regKey.Close();
 				}
 			}
 			catch (Exception) {
@@ -617,8 +618,9 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 
 		private void showMainWindow() {
 			if (RequestShow != null) {
-				MainWindowIsShown = true;
+				// Notifies after showing so the getter reads the window's new, shown state.
 				RequestShow();
+				MainWindowIsShown = true;
 			}
 		    // Persisted even when no view handles RequestShow.
 		    Properties.Settings.Default.ApplicationHideInTray = false;
@@ -712,6 +714,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 					WillStartup = !_willStartup;
 					MessageBox.Show("Unable to save setting.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 				}
+				regKey.Close();
 			}
 		}
 

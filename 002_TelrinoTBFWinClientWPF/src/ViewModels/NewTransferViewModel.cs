@@ -679,8 +679,6 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 {
                     if (dirs.Length == 0 || MessageBox.Show("All the files in this folder and its subfolders will be uploaded. Are you sure?", "Confirm Folder Upload", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                     {
-                        Files.Add(file);
-
                         var iso = new LocalStorage();
 
                         if (!iso.IsoDirectoryExists(Guid.Empty))
@@ -691,13 +689,17 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                         FileStream isoFileStream = iso.GetStream(Guid.Empty, file.Name);
                         file.ZipHandler = new ZipHandler(info.Name, file, isoFileStream);
                         Action tasker = file.ZipHandler.Start;
-                        // The callback runs on a worker thread once zipping ends. If the entry was
-                        // removed meanwhile, the zip is deleted here, because removal does not
-                        // delete a file still being calculated.
+                        // Listed once its stream and zip handler exist, so a failure above leaves
+                        // no entry calculating for ever.
+                        Files.Add(file);
+                        // The callback runs on a worker thread once zipping ends; the bound list is
+                        // read on the UI thread. If the entry was removed meanwhile, the zip is
+                        // deleted here, because removal does not delete a file still being
+                        // calculated.
                         tasker.BeginInvoke(delegate
                                                {
                                                    isoFileStream.Close();
-                                                   if (Files.Contains(file))
+                                                   if (Application.Current.Dispatcher.Invoke(() => Files.Contains(file)))
                                                    {
                                                        // File size and the bound total are updated on the
                                                        // UI thread.
@@ -946,8 +948,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             var recipients = new List<RecipientRequest>(iRecipients);
 
             // An address left in the box is added to the request's recipient copy, not to
-            // Recipients, so it is not counted by the recipient limit below or saved to the
-            // profile.
+            // Recipients, so it is not saved to the profile; the recipient limit below counts it.
             if (_email.Contains("@"))
             {
 
@@ -962,7 +963,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             }
 
             // A MaxRecipients of zero or less means no recipient limit.
-            if (Profile.Instance.MaxRecipients > 0 && Recipients.Count > Profile.Instance.MaxRecipients)
+            if (Profile.Instance.MaxRecipients > 0 && recipients.Count > Profile.Instance.MaxRecipients)
             {
                 MessageBox.Show(String.Format("You can only send a transfer to a maximum of {0} recipients at a time.", Profile.Instance.MaxRecipients), "Too Many Recipients", MessageBoxButton.OK, MessageBoxImage.Error);
                 _started = false;

@@ -19,7 +19,7 @@ namespace Telrino.TBF.ApiClient
         private string bucketName;
         private string fileId;
         private string filePath;
-        private int chunckSize;
+        private int chunkSize;
 
         private string uploadId;
 
@@ -92,7 +92,7 @@ namespace Telrino.TBF.ApiClient
                     BucketName = bucketName,
                     Key = fileId,
                     UploadId = uploadId,
-                    PartSize = chunckSize,
+                    PartSize = chunkSize,
                     FilePath = filePath,
                     PartNumber = partNumber,
                     FilePosition = filePosition,
@@ -159,7 +159,7 @@ namespace Telrino.TBF.ApiClient
             s3ApiWrapper.fileId = fileId;
             s3ApiWrapper.filePath = filePath;
             s3ApiWrapper.bucketName = s3Settings.BucketName;
-            s3ApiWrapper.chunckSize = s3Settings.ChunkSize;
+            s3ApiWrapper.chunkSize = s3Settings.ChunkSize;
             s3ApiWrapper.s3Client = new AmazonS3Client(credentials);
 
             var initRequest = new InitiateMultipartUploadRequest()

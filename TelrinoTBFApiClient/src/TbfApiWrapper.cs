@@ -115,8 +115,8 @@ namespace Telrino.TBF.ApiClient {
 				// When the reply cannot be read or has no items, the result is still a
 				// SuccessApiResponse, but with null data. Callers must check the data, not only
 				// the response type.
-				TbfResult<TransferResponse> creteTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferResponse>>(responseXml);
-				transfer = creteTransferResponse.Data[0];
+				TbfResult<TransferResponse> createTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferResponse>>(responseXml);
+				transfer = createTransferResponse.Data[0];
 			} catch (Exception e) {
                 transfer = null;
 			}
@@ -141,8 +141,8 @@ namespace Telrino.TBF.ApiClient {
             createTransferApiRequest.Dispose();
             TransferDetailResponse transfer;
             try {
-                TbfResult<TransferDetailResponse> craeteTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
-                transfer = craeteTransferResponse.Data[0];
+                TbfResult<TransferDetailResponse> createTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
+                transfer = createTransferResponse.Data[0];
             } catch (Exception e) {
                 transfer = null;
             }
@@ -222,15 +222,15 @@ namespace Telrino.TBF.ApiClient {
 
 		public ApiResponse<List<TransferDetailResponse>> GetSentTransfers() {
 			Uri getTransfersUri = new Uri(string.Format(API_GET_SENT_TRANSFERS, this.WebApiUrl));
-			TbfApiRequest getRecipientsApiRequest = new TbfApiRequest(getTransfersUri, "GET");
-			getRecipientsApiRequest.Credentials = this.Credentials;
+			TbfApiRequest getTransfersApiRequest = new TbfApiRequest(getTransfersUri, "GET");
+			getTransfersApiRequest.Credentials = this.Credentials;
 			
-			string responseXml = this.ExecuteRequest(getRecipientsApiRequest);
+			string responseXml = this.ExecuteRequest(getTransfersApiRequest);
 			if(responseXml == null) {
 				Console.WriteLine("Unable to reach server.");
 				return new ErrorApiResponse<List<TransferDetailResponse>>(ResponseErrorCode.NetworkFailure);
 			}
-            getRecipientsApiRequest.Dispose();
+            getTransfersApiRequest.Dispose();
 			List<TransferDetailResponse> transfers = new List<TransferDetailResponse>();
 			try {
 				TbfResult<TransferDetailResponse> transferResults = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
@@ -243,15 +243,15 @@ namespace Telrino.TBF.ApiClient {
 
         public ApiResponse<List<TransferDetailResponse>> GetReceivedTransfers() {
             Uri getTransfersUri = new Uri(string.Format(API_GET_RECEIVED_TRANSFERS, this.WebApiUrl));
-            TbfApiRequest getRecipientsApiRequest = new TbfApiRequest(getTransfersUri, "GET");
-            getRecipientsApiRequest.Credentials = this.Credentials;
+            TbfApiRequest getTransfersApiRequest = new TbfApiRequest(getTransfersUri, "GET");
+            getTransfersApiRequest.Credentials = this.Credentials;
 
-            string responseXml = this.ExecuteRequest(getRecipientsApiRequest);
+            string responseXml = this.ExecuteRequest(getTransfersApiRequest);
             if (responseXml == null) {
                 Console.WriteLine("Unable to reach server.");
                 return new ErrorApiResponse<List<TransferDetailResponse>>(ResponseErrorCode.NetworkFailure);
             }
-            getRecipientsApiRequest.Dispose();
+            getTransfersApiRequest.Dispose();
             List<TransferDetailResponse> transfers = new List<TransferDetailResponse>();
             try {
                 TbfResult<TransferDetailResponse> transferResults = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
@@ -268,15 +268,15 @@ namespace Telrino.TBF.ApiClient {
             // it.
             string idsAsStr = string.Join(",", (ids.ConvertAll<string>((Guid g) => g.ToString())).ToArray());
             Uri getTransfersUri = new Uri(string.Format(API_GET_TRANSFERS_BY_IDS, this.WebApiUrl,idsAsStr));
-			TbfApiRequest getRecipientsApiRequest = new TbfApiRequest(getTransfersUri, "GET");
-			getRecipientsApiRequest.Credentials = this.Credentials;
+			TbfApiRequest getTransfersApiRequest = new TbfApiRequest(getTransfersUri, "GET");
+			getTransfersApiRequest.Credentials = this.Credentials;
 			
-			string responseXml = this.ExecuteRequest(getRecipientsApiRequest);
+			string responseXml = this.ExecuteRequest(getTransfersApiRequest);
 			if(responseXml == null) {
 				Console.WriteLine("Unable to reach server.");
 				return new ErrorApiResponse<List<TransferDetailResponse>>(ResponseErrorCode.NetworkFailure);
 			}
-            getRecipientsApiRequest.Dispose();
+            getTransfersApiRequest.Dispose();
 			List<TransferDetailResponse> transfers = new List<TransferDetailResponse>();
 			try {
 				TbfResult<TransferDetailResponse> transferResults = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
@@ -288,44 +288,44 @@ namespace Telrino.TBF.ApiClient {
 		}
 
 		public ApiResponse<TransferDetailResponse> ExpireTransfer(Guid id) {
-            Uri cancelTransferUri = new Uri(string.Format(API_EXPIRE_TRANSFER, this.WebApiUrl, id.ToString()));
-			TbfApiRequest cancelTransferApiRequest = new TbfApiRequest(cancelTransferUri, "POST");
-			cancelTransferApiRequest.Credentials = this.Credentials;
+            Uri expireTransferUri = new Uri(string.Format(API_EXPIRE_TRANSFER, this.WebApiUrl, id.ToString()));
+			TbfApiRequest expireTransferApiRequest = new TbfApiRequest(expireTransferUri, "POST");
+			expireTransferApiRequest.Credentials = this.Credentials;
 
-			string responseXml = this.ExecuteRequest(cancelTransferApiRequest);
+			string responseXml = this.ExecuteRequest(expireTransferApiRequest);
 			if(responseXml == null) {
 				Console.WriteLine("Unable to reach server.");
                 return new ErrorApiResponse<TransferDetailResponse>(ResponseErrorCode.NetworkFailure);
 			}
 			TransferDetailResponse transfer;
 			try {
-				TbfResult<TransferDetailResponse> cancelTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
-				transfer = cancelTransferResponse.Data[0];
+				TbfResult<TransferDetailResponse> expireTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
+				transfer = expireTransferResponse.Data[0];
 			} catch (Exception e) {
 				transfer = null;
 			}
-            cancelTransferApiRequest.Dispose();
+            expireTransferApiRequest.Dispose();
 		    return new SuccessApiResponse<TransferDetailResponse>(transfer, null);
 		}
 
         public ApiResponse<TransferDetailResponse> HideTransfer(Guid id) {
-            Uri cancelTransferUri = new Uri(string.Format(API_HIDE_TRANSFER, this.WebApiUrl, id.ToString()));
-            TbfApiRequest cancelTransferApiRequest = new TbfApiRequest(cancelTransferUri, "POST");
-            cancelTransferApiRequest.Credentials = this.Credentials;
+            Uri hideTransferUri = new Uri(string.Format(API_HIDE_TRANSFER, this.WebApiUrl, id.ToString()));
+            TbfApiRequest hideTransferApiRequest = new TbfApiRequest(hideTransferUri, "POST");
+            hideTransferApiRequest.Credentials = this.Credentials;
 
-            string responseXml = this.ExecuteRequest(cancelTransferApiRequest);
+            string responseXml = this.ExecuteRequest(hideTransferApiRequest);
             if (responseXml == null) {
                 Console.WriteLine("Unable to reach server.");
                 return new ErrorApiResponse<TransferDetailResponse>(ResponseErrorCode.NetworkFailure);
             }
             TransferDetailResponse transfer;
             try {
-                TbfResult<TransferDetailResponse> cancelTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
-                transfer = cancelTransferResponse.Data[0];
+                TbfResult<TransferDetailResponse> hideTransferResponse = SerializerUtil.DeserializeGeneric<TbfResult<TransferDetailResponse>>(responseXml);
+                transfer = hideTransferResponse.Data[0];
             } catch (Exception e) {
                 transfer = null;
             }
-            cancelTransferApiRequest.Dispose();
+            hideTransferApiRequest.Dispose();
             return new SuccessApiResponse<TransferDetailResponse>(transfer, null);
         }
 
@@ -533,8 +533,8 @@ namespace Telrino.TBF.ApiClient {
 
         public ApiResponse<List<LocationResponse>> GetLocations()
         {
-            Uri getUserDropboxUrl = new Uri(string.Format(API_GET_LOCATIONS, this.WebApiUrl));
-            TbfApiRequest getApiRequest = new TbfApiRequest(getUserDropboxUrl, "GET");
+            Uri getLocationsUri = new Uri(string.Format(API_GET_LOCATIONS, this.WebApiUrl));
+            TbfApiRequest getApiRequest = new TbfApiRequest(getLocationsUri, "GET");
             getApiRequest.Credentials = this.Credentials;
 
             string responseXml = this.ExecuteRequest(getApiRequest);
@@ -562,13 +562,12 @@ namespace Telrino.TBF.ApiClient {
 
         public ApiResponse<List<RecipientResponse>> GetAllRecipients()
         {
-            string responseXml = string.Empty;
-            Uri getUserDropbox = new Uri(string.Format(API_GET_RECIPIENTS, this.WebApiUrl));
-            TbfApiRequest getApiRequest = new TbfApiRequest(getUserDropbox,"GET");
+            Uri getRecipientsUri = new Uri(string.Format(API_GET_RECIPIENTS, this.WebApiUrl));
+            TbfApiRequest getApiRequest = new TbfApiRequest(getRecipientsUri,"GET");
             getApiRequest.Credentials = this.Credentials;
 			// This calls Execute directly, so the proxy setting and the crash reporting in
 			// ExecuteRequest do not apply here.
-			responseXml = getApiRequest.Execute();
+			string responseXml = getApiRequest.Execute();
             getApiRequest.Dispose();
 
 		    //new list of unique recipients.
@@ -603,12 +602,11 @@ namespace Telrino.TBF.ApiClient {
         }
 
 		public ApiResponse<UserDetailResponse> GetUserInfo() {
-			string responseXml = string.Empty;
 			Uri getUserInfo = new Uri(string.Format(API_GET_USER_DETAILS, this.WebApiUrl));
 			TbfApiRequest getApiRequest = new TbfApiRequest(getUserInfo,"GET");
 			getApiRequest.Credentials = this.Credentials;
 			// Like GetAllRecipients, this bypasses ExecuteRequest.
-			responseXml = getApiRequest.Execute();
+			string responseXml = getApiRequest.Execute();
             getApiRequest.Dispose();
 			if(responseXml == null) {
 				Console.WriteLine("Unable to reach server.");

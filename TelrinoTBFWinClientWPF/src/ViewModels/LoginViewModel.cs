@@ -308,40 +308,40 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             {
                 switch (profile.ErrorCode)
                 {
-                    case "101":
+                    case TbfStatusCode.AccountSuspended:
                         Message = "The account has been suspended.";
                         break;
-                    case "102":
+                    case TbfStatusCode.AccountCancelled:
                         Message = "This account has been canceled.";
                         break;
-                    case "103":
+                    case TbfStatusCode.EmailPasswordInvalid:
                         Message = "Login credentials are invalid.";
                         break;
-                    case "104":
+                    case TbfStatusCode.ApiKeyInvalid:
                         // The mandatory prompt passes no version or URL, so a Yes opens the WebUrl
                         // setting. The Invoke returns only after the user answers.
                         App.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new NewVersionDelegate(displayNewVersion), true, null, null);
                         Message = "This version is no longer supported. Please download the latest version of the client from http://www.sharehub.example/tools.";
                         break;
-                    case "105":
+                    case TbfStatusCode.ApiTokenInvalid:
                         Message = "An error was encountered while logging in. Please try again.";
                         break;
-                    case "106":
+                    case TbfStatusCode.UserInactive:
                         Message = "The user is not active.";
                         break;
-                    case "107":
+                    case TbfStatusCode.AccountPlanInactive:
                         Message = "The account plan is inactive.";
                         break;
-                    case "108":
+                    case TbfStatusCode.AccountPlanDelinquent:
                         Message = "The account plan is delinquent.";
                         break;
-                    case "109":
+                    case TbfStatusCode.UserNotConfirmed:
                         Message = "This user has not yet been confirmed.";
                         break;
-                    case "110":
+                    case TbfStatusCode.UserSuspended:
                         Message = "This user has been suspended.";
                         break;
-                    case "111":
+                    case TbfStatusCode.UserNoPassword:
                         Message = "This account does not have a client password set. Please login to sharehub.example and setup a password for use with the clients.";
                         break;
                     // Codes not listed above get the same text as 105.

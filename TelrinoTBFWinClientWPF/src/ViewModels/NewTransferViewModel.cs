@@ -556,8 +556,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             {
                 // The snapshot is taken per path, so two files with the same name in one batch are
                 // caught as duplicates as well.
-                IEnumerable<IncompleteTransferFile> iErrors = Files;
-                var errors = new List<IncompleteTransferFile>(iErrors);
+                var listedFiles = new List<IncompleteTransferFile>(Files);
 
                 if (!Directory.Exists(s) && File.Exists(s))
                 {
@@ -589,7 +588,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
 
                         // Duplicates are matched by file name only, with case, so files with one
                         // name from different folders count as the same.
-                        if (!errors.Exists(delegate(IncompleteTransferFile f)
+                        if (!listedFiles.Exists(delegate(IncompleteTransferFile f)
                                                {
                                                    return f.Name.Equals(file.Name);
                                                }))
@@ -654,8 +653,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
         /// </summary>
         public void AddFolder(string f)
         {
-            IEnumerable<IncompleteTransferFile> iErrors = Files;
-            var errors = new List<IncompleteTransferFile>(iErrors);
+            var listedFiles = new List<IncompleteTransferFile>(Files);
 
             try
             {
@@ -675,7 +673,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
 
                 // Duplicate folders are found by the entry's own predicate against the listed
                 // files.
-                if (errors.Find(IncompleteTransferFile.FindPredicate(file)) == null)
+                if (listedFiles.Find(IncompleteTransferFile.FindPredicate(file)) == null)
                 {
                     if (dirs.Length == 0 || MessageBox.Show("All the files in this folder and its subfolders will be uploaded. Are you sure?", "Confirm Folder Upload", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                     {
@@ -851,10 +849,9 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             // the input is cleared either way.
             if (_autoCompleteRecipient != null)
             {
-                IEnumerable<RecipientRequest> iErrors = Recipients;
-                var errors = new List<RecipientRequest>(iErrors);
+                var listedRecipients = new List<RecipientRequest>(Recipients);
 
-                if (!errors.Exists(recipient => recipient.Email.Trim().Equals(_autoCompleteRecipient.Email.Trim(), StringComparison.OrdinalIgnoreCase)))
+                if (!listedRecipients.Exists(recipient => recipient.Email.Trim().Equals(_autoCompleteRecipient.Email.Trim(), StringComparison.OrdinalIgnoreCase)))
                 {
                     Recipients.Add(new RecipientRequest
                                        {
@@ -869,10 +866,9 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 // in case they don't explicitly click the button
                 if (_email != null && _email != string.Empty && _email.Contains("@"))
                 {
-                    IEnumerable<RecipientRequest> iErrors = Recipients;
-                    var errors = new List<RecipientRequest>(iErrors);
+                    var listedRecipients = new List<RecipientRequest>(Recipients);
 
-                    if (!errors.Exists(recipient => recipient.Email.Trim().Equals(_email.Trim(), StringComparison.OrdinalIgnoreCase)))
+                    if (!listedRecipients.Exists(recipient => recipient.Email.Trim().Equals(_email.Trim(), StringComparison.OrdinalIgnoreCase)))
                     {
                         Recipients.Add(new RecipientRequest
                                            {
@@ -944,8 +940,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 return;
             }
 
-            IEnumerable<RecipientRequest> iRecipients = Recipients;
-            var recipients = new List<RecipientRequest>(iRecipients);
+            var recipients = new List<RecipientRequest>(Recipients);
 
             // An address left in the box is added to the request's recipient copy, not to
             // Recipients, so it is not saved to the profile; the recipient limit below counts it.
@@ -1045,8 +1040,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
             }
 
             // Detach the files from the selected files collection so that we don't ruin data-binding with threaded collection edits below.
-            IEnumerable<IncompleteTransferFile> iLocalFileQueue = Files;
-            var localFileQueue = new List<IncompleteTransferFile>(iLocalFileQueue);
+            var localFileQueue = new List<IncompleteTransferFile>(Files);
 
             // Don't forget to add recipients to the profile's recipient list
             foreach (var recip in Recipients)
@@ -1145,19 +1139,19 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                 var message = "";
                 switch (statusCode)
                 {
-                    case "202":
+                    case TbfStatusCode.AccountOverQuota:
                         message = "There is not enough free storage space in your account";
                         break;
-                    case "203":
+                    case TbfStatusCode.TooManyRecipients:
                         message = "You have entered too many recipients";
                         break;
-                    case "201":
+                    case TbfStatusCode.FileTooLarge:
                         message = "A file is too large";
                         break;
-                    case "204":
+                    case TbfStatusCode.TransferTooLarge:
                         message = "The transfer is too large";
                         break;
-                    case "301":
+                    case TbfStatusCode.PasswordConfirmMismatch:
                         message = "The transfer passwords do not match";
                         break;
                     default:

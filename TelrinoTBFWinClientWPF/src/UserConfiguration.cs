@@ -30,7 +30,7 @@ namespace Telrino.TBF.WinClientWPF
         public UserConfiguration(Guid confirmationCode)
         {
             ConfirmationCode = confirmationCode;
-            IncompleteTransfers = new System.Collections.Generic.List<IncompleteTransfer>();
+            IncompleteTransfers = new List<IncompleteTransfer>();
         }
 
         public void Synchronize()
@@ -45,7 +45,7 @@ namespace Telrino.TBF.WinClientWPF
                 var sentTransfers = getSentTransfers.Response;
 
                 // Key sentTransfers by TransferId
-                var serverTransfersById = sentTransfers.Cast<TransferDetailResponse>().ToDictionary(obj => obj.TransferId, obj => obj);
+                var serverTransfersById = sentTransfers.ToDictionary(obj => obj.TransferId, obj => obj);
 
                 // Remove duplicate files in IncompleteTransfers
                 {
@@ -188,12 +188,10 @@ namespace Telrino.TBF.WinClientWPF
                 }
             }
 
-            // The result variable is reused for the received list; only the response type matters
-            // here.
-            getSentTransfers = apiWrapper.GetReceivedTransfers();
-            if (getSentTransfers.Success)
+            var getReceivedTransfers = apiWrapper.GetReceivedTransfers();
+            if (getReceivedTransfers.Success)
             {
-                var receivedTransfers = getSentTransfers.Response;
+                var receivedTransfers = getReceivedTransfers.Response;
 
                 // foreach transfer I received, load into list
                 foreach (TransferDetailResponse receivedTransfer in receivedTransfers)
@@ -249,10 +247,10 @@ namespace Telrino.TBF.WinClientWPF
             {
                 if (localStorage.Exists(TransfersFile))
                 {
-                    string jsonTransfers = localStorage.ReadFromFile(TransfersFile);
+                    string xmlTransfers = localStorage.ReadFromFile(TransfersFile);
                     try
                     {
-                        _userConfigs = SerializerUtil.DeserializeGenericList<UserConfiguration>(jsonTransfers);
+                        _userConfigs = SerializerUtil.DeserializeGenericList<UserConfiguration>(xmlTransfers);
                         currentUserConfig =
                             _userConfigs.Find(ud => ud.ConfirmationCode == session.ConfirmationCode);
                     }
@@ -295,7 +293,6 @@ namespace Telrino.TBF.WinClientWPF
 
         public static void SaveAll()
         {
-            var session = Profile.Instance;
             using (var localStorage = new LocalStorage())
             {
                 // Only the write is serialized; building the list contents is not covered by this

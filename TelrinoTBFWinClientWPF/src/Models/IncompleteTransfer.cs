@@ -11,7 +11,6 @@ using Telrino.TBF.WinClientWPF.ViewModels;
 using Telrino.TBF.ApiClient;
 using Telrino.TBF.ApiClient.Models;
 using System.Threading;
-using Telrino.TBF.WinClientWPF.Models;
 
 namespace Telrino.TBF.WinClientWPF.Models
 {
@@ -171,7 +170,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                             {
                                 continue;
                             }
-                            var localFile = new FileInfo(file.Path as string);
+                            var localFile = new FileInfo(file.Path);
                             file.Length = localFile.Length;
                         }
                         uploadedBytes = api.GetBytesUploaded(file.ApiUploadURL, file.Length);
@@ -214,7 +213,7 @@ namespace Telrino.TBF.WinClientWPF.Models
                         {
                             continue;
                         }
-                        var localFile = new FileInfo(file.Path as string);
+                        var localFile = new FileInfo(file.Path);
                         file.Length = localFile.Length;
                     }
                     
@@ -379,7 +378,6 @@ namespace Telrino.TBF.WinClientWPF.Models
         public void Upload(string apiUploadURL, IncompleteTransferFile file, Guid transferId, QueuedTransferDetailViewModel tdvm, long start = 0)
         {
             var api = ApiClientFactory.GetApiWrapper();
-            var profile = Profile.Instance;
             if (apiUploadURL == null || apiUploadURL == String.Empty)
                 return;
 
@@ -613,8 +611,6 @@ namespace Telrino.TBF.WinClientWPF.Models
                     file.S3UploadId = s3api.UploadId;
                     Profile.Instance.Data.Save();
                 }
-
-                var currentPos = file.Start;
 
                 var threadChunks = new Queue<UploadParameters>();
                 var index = 1;

@@ -510,7 +510,7 @@ namespace Telrino.TBF.WinClientWPF
             var token = Task.Factory.CancellationToken;
             var task = Task<SecureString>.Factory.StartNew(() =>
             {
-                bool? created = false;
+                bool? dialogResult = false;
                 var win = new TransferPasswordWindow();
                 var context = new TransferPasswordViewModel();
                 context.ErrorMessage = error;
@@ -518,10 +518,10 @@ namespace Telrino.TBF.WinClientWPF
                 win.DataContext = context;
                 win.Owner = Application.Current.MainWindow;
                 win.ShowDialog();
-                created = win.DialogResult;
+                dialogResult = win.DialogResult;
                 // Closing the dialog without confirming leaves DialogResult null or false, and
                 // both count as cancel.
-                if (!created.HasValue || !created.Value)
+                if (!dialogResult.HasValue || !dialogResult.Value)
                 {
                     willCancel = true;
                     return null;
@@ -591,16 +591,16 @@ namespace Telrino.TBF.WinClientWPF
         /// </summary>
         private string chooseNonConflictingDirectoryName(string downloadsDirectory, string preferredDirectoryName)
         {
-            string resultingFileName = preferredDirectoryName;
+            string resultingDirectoryName = preferredDirectoryName;
             var resultingFullPath = Path.Combine(downloadsDirectory, preferredDirectoryName);
             int counter = 1;
             while (Directory.Exists(resultingFullPath))
             {
-                resultingFileName = preferredDirectoryName + " (" + counter + ")";
-                resultingFullPath = Path.Combine(downloadsDirectory, resultingFileName);
+                resultingDirectoryName = preferredDirectoryName + " (" + counter + ")";
+                resultingFullPath = Path.Combine(downloadsDirectory, resultingDirectoryName);
                 counter++;
             }
-            return resultingFileName;
+            return resultingDirectoryName;
         }
 
         /// <summary>

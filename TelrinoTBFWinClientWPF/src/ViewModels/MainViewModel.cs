@@ -165,13 +165,11 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 
 		public bool HandleFiles(string[] files)
 		{
-			var isHandled = false;
 			var newTransfer = this.InitNewTransfer();
 
 			newTransfer.AddFiles(files);
-			isHandled = true;
 
-			return isHandled;
+			return true;
 		}
 
 		public bool WillStartup
@@ -313,7 +311,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 
 						// Storage space and locations are fetched off the UI thread, and the
 						// command returns before they arrive.
-						var task = Task.Factory.StartNew(() => {
+						Task.Factory.StartNew(() => {
 							Profile.Instance.GetStorageSpace();
 							var apiWrapper = ApiClientFactory.GetApiWrapper();
 							Profile.Instance.Locations = apiWrapper.GetLocations().Response ?? Profile.Instance.Locations;
@@ -535,8 +533,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels {
 			LoginWindow = loginForm;
 			var viewModel = new LoginViewModel();
 
-			Action loginFormRequestShowHandler = null;
-			loginFormRequestShowHandler = () => {
+			Action loginFormRequestShowHandler = () => {
 				loginForm.Show();
 				loginForm.Activate();
 			};

@@ -64,7 +64,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
         /// Matches displayNewVersion so it can be passed to Dispatcher.Invoke. Optional parameters
         /// do not apply through a delegate, so callers pass all three.
         /// </summary>
-        private delegate void NewVersionDelegate(bool b, Version v, string u);
+        private delegate void NewVersionDelegate(bool mandatory, Version version, string upgradeUrl);
 
         #endregion
         #region properties:

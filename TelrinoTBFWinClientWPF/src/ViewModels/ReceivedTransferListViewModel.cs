@@ -90,7 +90,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
 
             foreach (var transfer in Profile.Instance.ReceivedTransfers)
             {
-                Transfers.Add((TransferDetailViewModel)new ReceivedTransferDetailViewModel(transfer));
+                Transfers.Add(new ReceivedTransferDetailViewModel(transfer));
             }
 
             _collectionView.MoveCurrentToFirst();
@@ -120,7 +120,7 @@ namespace Telrino.TBF.WinClientWPF.ViewModels
                     {
                         // This requires an AutoMapper map to ServerTransfer for the API's transfer
                         // type.
-                        Transfers.Add((TransferDetailViewModel)new ReceivedTransferDetailViewModel(Mapper.Map<ServerTransfer>(transfer)));
+                        Transfers.Add(new ReceivedTransferDetailViewModel(Mapper.Map<ServerTransfer>(transfer)));
                     }
 
                     _collectionView.MoveCurrentToFirst();
